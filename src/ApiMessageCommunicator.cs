@@ -19,7 +19,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Torritix.SupportAssist.Client.DomainModel.Deployment;
-using Torritix.SupportAssist.Client.DomainModel.ActiveDirectory;
 
 namespace Torritix.SupportAssist.Client.Plugin.Controller
 {
