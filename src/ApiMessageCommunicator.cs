@@ -152,7 +152,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
                             var sessionid = clientRequest.RequestArguments.Find(x => x.Key == "SessionId");
                             if (clientRequest.RequestArguments.Find(x => x.Key == "QueueId") != null)
                             {
-                                var notificationDetails = clientRequest.RequestArguments[0].Value;
+                                var notificationDetails = clientRequest.RequestArguments.Find(x => x.Key == "QueueId")!.Value;
                                 int lastIndex = notificationDetails.LastIndexOf('&');
                                 var queueIdvalue = notificationDetails.Substring(lastIndex + 1);
                                 TriggerNotificationFlow(notificationDetails,queueIdvalue);

@@ -60,7 +60,7 @@ public class RequestTests(PluginFixture plugin)
     [InlineData("CancelledBtnQueueID&type=alert&q-18", "Cancel q-18")]
     public async Task SaveUIDataWithQueueIdProcessesAClickOrACancel(string details, string expected)
     {
-        Assert.Equal("Success", await PluginFixture.Request("SaveUIData", ("QueueId", details)));
+        Assert.Equal("Success", await PluginFixture.Request("SaveUIData", ("SessionId", "s-90"), ("QueueId", details)));
         Assert.Contains(expected, PluginFixture.DataFile("Notifications.txt").Split(Environment.NewLine));
     }
 
