@@ -5,11 +5,10 @@ using Microsoft.Extensions.DependencyInjection;
 using Torritix.Client.Framework.Common;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.DomainModel.Deployment;
-using Torritix.SupportAssist.Client.Plugin.Controller;
 using Torritix.SupportAssist.Client.Plugins;
 using Torritix.SupportAssist.Client.Utilities;
 
-namespace Controller.Tests;
+namespace Torritix.SupportAssist.Client.Plugin.Controller.Tests;
 
 [Collection(PluginFixture.Name)]
 public class DeploymentTests(PluginFixture plugin)

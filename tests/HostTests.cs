@@ -2,10 +2,9 @@ using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Torritix.SupportAssist.Client.DomainModel;
-using Torritix.SupportAssist.Client.Plugin.Controller;
 using Torritix.SupportAssist.Client.Utilities.StateLogger;
 
-namespace Controller.Tests;
+namespace Torritix.SupportAssist.Client.Plugin.Controller.Tests;
 
 [Collection(PluginFixture.Name)]
 public class HostTests(PluginFixture plugin)

@@ -6,10 +6,9 @@ using System.Text.Json;
 using Torritix.Client.Framework;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.PipeCommunication;
-using Torritix.SupportAssist.Client.Plugin.Controller;
 using Torritix.SupportAssist.Client.Plugins;
 
-namespace Controller.Tests;
+namespace Torritix.SupportAssist.Client.Plugin.Controller.Tests;
 
 // The plugin started once on the stand-in agent, as the host joins it (a commercial install), and a pipe client.
 [CollectionDefinition(Name)]
@@ -19,7 +18,7 @@ public sealed class PluginFixture : ICollectionFixture<PluginFixture>
     public static readonly string DataFolder = Directory.CreateTempSubdirectory("controller-tests").FullName;
 
     public Agent Agent { get; }
-    public Torritix.SupportAssist.Client.Plugin.Controller.Controller Controller { get; }
+    public Controller Controller { get; }
 
     public PluginFixture()
     {

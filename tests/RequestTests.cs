@@ -5,7 +5,7 @@ using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Plugins;
 using Torritix.SupportAssist.Client.Utilities;
 
-namespace Controller.Tests;
+namespace Torritix.SupportAssist.Client.Plugin.Controller.Tests;
 
 [Collection(PluginFixture.Name)]
 public class RequestTests(PluginFixture plugin)
