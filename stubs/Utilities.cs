@@ -71,7 +71,7 @@ namespace Torritix.SupportAssist.Client.Utilities
 
     public class RegistryUtility : IRegistryUtility
     {
-        public const string StoreFile = "Registry.json";
+        private const string StoreFile = "Registry.json";
         private const string FipsFlag = "/proc/sys/crypto/fips_enabled";
 
         public string? GetPropertyValue(string name) => StubData.ReadMap(StoreFile).GetValueOrDefault(name);
@@ -122,7 +122,7 @@ namespace Torritix.SupportAssist.Client.Utilities.StateLogger
 
     public class ConsumerStateLogger : ISystemStateLogger
     {
-        public const string LogFile = "StateLog.txt";
+        private const string LogFile = "StateLog.txt";
 
         public void LogInstallerState(string state, LogOwners owner, SystemStateLogLevel level) =>
             StubData.Append(LogFile, $"{GetType().Name} {owner} {level} {state}");
