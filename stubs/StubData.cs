@@ -10,11 +10,11 @@ internal static class StubData
     public static string Folder => Directory.CreateDirectory(
         Environment.GetEnvironmentVariable("ProgramData") is { Length: > 0 } folder ? folder : Path.Combine(Path.GetTempPath(), "ProgramData")).FullName;
 
-    public static string ReadText(string file) => File.Exists(Path.Combine(Folder, file)) ? File.ReadAllText(Path.Combine(Folder, file)) : "";
+    public static string ReadText(string file) => PathOf(file) is var path && File.Exists(path) ? File.ReadAllText(path) : "";
 
     public static void Append(string file, string line)
     {
-        lock (Sync) File.AppendAllText(Path.Combine(Folder, file), line + Environment.NewLine);
+        lock (Sync) File.AppendAllText(PathOf(file), line + Environment.NewLine);
     }
 
     public static Dictionary<string, string> ReadMap(string file)
@@ -28,7 +28,9 @@ internal static class StubData
         {
             var map = ReadMap(file);
             change(map);
-            File.WriteAllText(Path.Combine(Folder, file), JsonSerializer.Serialize(map));
+            File.WriteAllText(PathOf(file), JsonSerializer.Serialize(map));
         }
     }
+
+    private static string PathOf(string file) => Path.Combine(Folder, file);
 }
