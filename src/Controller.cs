@@ -84,12 +84,19 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         /// </summary>
         public void OnStartPlugin()
         {
-            // The server starts on a pool thread so the agent's start call returns at once; a
-            // failure inside it surfaces on that task and never reaches this method.
-            Task.Run(StartNamePipeServer);
-
-            // This line can log before the pipe server has finished initializing.
-            Logger.Info($"Plugin started: {_agent.ServiceName}");
+            // The server starts on a pool thread so the agent's start call returns at once; the start
+            // is logged once the server runs, or else the failure that stopped it.
+            Task.Run(StartNamePipeServer).ContinueWith(start =>
+            {
+                if (start.IsFaulted)
+                {
+                    Logger.Error($"Plugin failed to start: {start.Exception!.GetBaseException().Message}");
+                }
+                else
+                {
+                    Logger.Info($"Plugin started: {_agent.ServiceName}");
+                }
+            });
         }
 
         /// <summary>

@@ -1,7 +1,9 @@
+using System.Diagnostics;
 using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Torritix.SupportAssist.Client.DomainModel;
+using Torritix.SupportAssist.Client.Plugins;
 using Torritix.SupportAssist.Client.Utilities.StateLogger;
 
 namespace Torritix.SupportAssist.Client.Plugin.Controller.Tests;
@@ -21,6 +23,21 @@ public class HostTests(PluginFixture plugin)
     {
         Assert.NotNull(await PluginFixture.Request("GetLaunchArguments"));
         Assert.IsType<CommercialStateLogger>(ControllerDependencyResolver.Initialize.GetService<ISystemStateLogger>());
+    }
+
+    [Fact]
+    public async Task AFailedStartIsLoggedAndNotReportedAsStarted()
+    {
+        var data = Directory.CreateTempSubdirectory("controller-start").FullName;
+        File.WriteAllText(Path.Combine(data, CentralDataStore.StoreFile), "{");
+        var start = new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Example.dll")]) { RedirectStandardInput = true, RedirectStandardOutput = true };
+        start.Environment["ProgramData"] = data;
+        using var host = Process.Start(start)!;
+        string? line;
+        while ((line = await host.StandardOutput.ReadLineAsync()) != null && !line.Contains("Plugin started") && !line.Contains("failed to start")) { }
+        host.StandardInput.Close();
+        await host.WaitForExitAsync();
+        Assert.Contains("ERROR Controller Plugin failed to start", line);
     }
 
     [Fact]
