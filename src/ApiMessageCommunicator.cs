@@ -297,7 +297,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             }
             catch (Exception ex)
             {
-                Logger.Info("Exception Occurred while saving proxy details: " + ex.Message);
+                Logger.Error("Exception Occurred while saving proxy details: " + ex.Message);
+                return string.Empty;
             }
             return "Success";
         }
