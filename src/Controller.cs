@@ -18,7 +18,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
     /// Controller plugin that hosts the pipe communication server.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    [Plugin("{d7c3f6c3-720f-4f8e-b6b9-0e30c47e4b87}", "Controller Plugin", Version = PluginVersion)]
+    [Plugin(PluginId, PluginName, Version = PluginVersion)]
     [Descriptor(Description = PluginDesc)]
     [Publisher(Name = PublisherCompany, Website = PublisherWebsite, Support = PublisherSupport)]
     [PublishedInterface(typeof(IController))]
