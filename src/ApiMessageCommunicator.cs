@@ -49,8 +49,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         {
             get
             {
-                var plugInResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                uiPlugin = plugInResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(IUIPlugin)) as IUIPlugin;
+                var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
+                uiPlugin = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(IUIPlugin)) as IUIPlugin;
                 return uiPlugin;
             }
         }
@@ -62,8 +62,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         {
             get
             {
-                var plugInResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                _centralDataStore = plugInResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ICentralDataStore)) as ICentralDataStore;
+                var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
+                _centralDataStore = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ICentralDataStore)) as ICentralDataStore;
                 return _centralDataStore;
             }
         }
@@ -72,8 +72,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         {
             get
             {
-                var plugInResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                var sharedPlugin = plugInResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ISharedPlugin)) as ISharedPlugin;
+                var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
+                var sharedPlugin = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ISharedPlugin)) as ISharedPlugin;
                 return sharedPlugin;
             }
         }
@@ -85,8 +85,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         {
             get
             {
-                var plugInResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                _notificationManager = plugInResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(INotificationManager)) as INotificationManager;
+                var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
+                _notificationManager = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(INotificationManager)) as INotificationManager;
                 return _notificationManager;
             }
         }
@@ -108,15 +108,15 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         {
             get
             {
-                var plugInResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                _selfDiagnosis = plugInResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ISelfDiagnosis)) as ISelfDiagnosis;
+                var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
+                _selfDiagnosis = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ISelfDiagnosis)) as ISelfDiagnosis;
                 return _selfDiagnosis;
             }
         }
         public bool ExecuteRequest(ICommunicationPipeServer pipeServer, string requestMessage)
         {
             ClientRequest clientRequest = new ClientRequest();
-            string erroretext = "Error: invalid Request";
+            string errorText = "Error: invalid Request";
             try
             {
                 if (!string.IsNullOrEmpty(requestMessage))
@@ -154,8 +154,8 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
                             {
                                 var notificationDetails = clientRequest.RequestArguments.Find(x => x.Key == "QueueId")!.Value;
                                 int lastIndex = notificationDetails.LastIndexOf('&');
-                                var queueIdvalue = notificationDetails.Substring(lastIndex + 1);
-                                TriggerNotificationFlow(notificationDetails,queueIdvalue);
+                                var queueIdValue = notificationDetails.Substring(lastIndex + 1);
+                                TriggerNotificationFlow(notificationDetails, queueIdValue);
                             }
                             else if(clickFeedClickStr != null && rating != null && feedback != null && sessionid != null)
                             {
@@ -196,7 +196,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
                         ApplyMstSettings(pipeServer, _registryUtility!, clientRequest);
                         break;
                     default:
-                        pipeServer.SendMessageAsync(erroretext);
+                        pipeServer.SendMessageAsync(errorText);
                         break;
                 }
             }
@@ -252,15 +252,15 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             _registryUtility!.SetPropertyValue(ERegistryKey.MstPresent.ToString(), "False");
         }
 
-        private void TriggerNotificationFlow(string queueID,string QueueIdvalue)
+        private void TriggerNotificationFlow(string notificationDetails, string queueIdValue)
         {
-            if (queueID.Contains("CancelledBtnQueueID"))
+            if (notificationDetails.Contains("CancelledBtnQueueID"))
             {
-               NotificationManager!.ProcessCancelBtnClickAsync(QueueIdvalue);
+               NotificationManager!.ProcessCancelBtnClickAsync(queueIdValue);
             }
             else
             {
-              NotificationManager!.ProcessNotificationClickWithoutUIAsync(QueueIdvalue);
+              NotificationManager!.ProcessNotificationClickWithoutUIAsync(queueIdValue);
             }
         }
 
