@@ -73,8 +73,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             get
             {
                 var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                var sharedPlugin = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ISharedPlugin)) as ISharedPlugin;
-                return sharedPlugin;
+                return pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(ISharedPlugin)) as ISharedPlugin;
             }
         }
 
@@ -99,8 +98,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             get
             {
                 var pluginResolver = ControllerDependencyResolver.Initialize.GetService<IPluginResolver>()!;
-                var serviceConfigMsp = pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(IServiceConfigurationMsp)) as IServiceConfigurationMsp;
-                return serviceConfigMsp;
+                return pluginResolver.GetInternalPlugin(Controller.ControllerPluginAgent, typeof(IServiceConfigurationMsp)) as IServiceConfigurationMsp;
             }
         }
 
@@ -219,13 +217,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             if (regUtility is not null)
             {
                 regUtility.SetPropertyValue(ERegistryKey.IsDeployed.ToString(), deploymentStatus.IsDeployed.ToString());
-            }
-            if (regUtility is not null)
-            {
                 regUtility.DeleteValue("TempIV");
-            }
-            if (regUtility is not null)
-            {
                 regUtility.DeleteValue("TempString");
             }
             SharedPlugin!.HandleSubClientChangeAsync(deploymentStatus).GetAsyncResult();
@@ -279,7 +271,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
                 if (arguments.Count == 1)
                 {
                     //Json is in the form UWPProxy 
-                    var uwpProxy = JsonSerializer.Deserialize<Proxy>(arguments[0].Value.ToString()!, JsonSerializerOptionsUtility.JsonSerializeConverterOptions());
+                    var uwpProxy = JsonSerializer.Deserialize<Proxy>(arguments[0].Value, JsonSerializerOptionsUtility.JsonSerializeConverterOptions());
                     //converting UWPProxy to BGProxy
                     Proxy bgProxy = new()
                     {
@@ -323,7 +315,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
                 var bypassRevocationCheckArgument = new Arguments
                 {
                     Key = "CanSkipRevocationCheck",
-                    Value = GetCanSkipRevocationAsString().ToString()
+                    Value = GetCanSkipRevocationAsString()
                 };
 
                 lstArguments.Add(userProxyArgument);
@@ -414,14 +406,14 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             Logger.Info($"FIPS enabled: {isFipsEnabled}");
 
             LogFipsEnabled(isFipsEnabled);
-            Logger.Info($"Save MST setting from WEB.");
+            Logger.Info("Save MST setting from WEB.");
 
             var options = JsonExtensions.GetDefaultSerializerOptions();
 
             if (!mstContent.TryDeserializeJson(out DeploymentConfiguration? deploymentConfiguration, options) || 
                 string.IsNullOrEmpty(deploymentConfiguration?.DeploymentKey))
             {
-                Logger.Error($"Invalid Deployment Configuration.");
+                Logger.Error("Invalid Deployment Configuration.");
                 LogInstallationState(InstallerConstants.MstDataDecryptionFailed);
                 ScheduleToUploadDebugLogOnMstDeploymentFailure();
                 return response;
@@ -434,7 +426,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
 
             if(string.IsNullOrEmpty(decryptedText))
             {
-                Logger.Error($"Failed to decrypt the configuration");
+                Logger.Error("Failed to decrypt the configuration");
                 LogInstallationState(InstallerConstants.MstDataDecryptionFailed);
                 return response;
             }
@@ -443,7 +435,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
             decryptedText.TryDeserializeJson( out mstDeploymentSettings, options);
             if (mstDeploymentSettings == null)
             {
-                Logger.Error($"Failed to parse MST Configuration.");
+                Logger.Error("Failed to parse MST Configuration.");
                 LogInstallationState(InstallerConstants.MstDataDecryptionFailed);
                 return response;
             }
