@@ -26,7 +26,7 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
         }
 
         /// <summary>
-        /// Methos to decrypt the data using Rijndael Managed decryption..
+        /// Method to decrypt the data using Rijndael Managed decryption.
         /// </summary>
         /// <param name="mstContent">mstContent which is encrypted.</param>
         /// <returns></returns>
@@ -41,15 +41,15 @@ namespace Torritix.SupportAssist.Client.Plugin.Controller
                 string encryptionInitializationVector = _registryUtility.GetPropertyValue(ERegistryKey.SARMIv.ToString());
                 // Invalid Base64 input throws a FormatException, which is caught below.
                 byte[] cipherText = Convert.FromBase64String(mstContent);
-                using (var rijndaelManaged = Aes.Create())
+                using (var aes = Aes.Create())
                 {
-                    rijndaelManaged.Key = Convert.FromBase64String(encryptionKey);
-                    rijndaelManaged.IV = Convert.FromBase64String(encryptionInitializationVector);
+                    aes.Key = Convert.FromBase64String(encryptionKey);
+                    aes.IV = Convert.FromBase64String(encryptionInitializationVector);
                     // These settings take the Aes defaults, which are CBC mode with PKCS7 padding,
                     // so the data must have been encrypted the same way.
-                    using (ICryptoTransform decryptor = rijndaelManaged.CreateDecryptor(rijndaelManaged.Key, rijndaelManaged.IV))
-                    using (var reader = new System.IO.MemoryStream(cipherText))
-                    using (var csDecrypt = new CryptoStream(reader, decryptor, CryptoStreamMode.Read))
+                    using (ICryptoTransform decryptor = aes.CreateDecryptor(aes.Key, aes.IV))
+                    using (var cipherStream = new System.IO.MemoryStream(cipherText))
+                    using (var csDecrypt = new CryptoStream(cipherStream, decryptor, CryptoStreamMode.Read))
                     using (var streamReader = new System.IO.StreamReader(csDecrypt, Encoding.UTF8))
                         return streamReader.ReadToEnd();
                 }
